@@ -14,7 +14,7 @@ namespace WebsiteVisitor;
 /// kept them available to every program with the same name and version - gone now with the
 /// change to the Settings folder. A copy of the old settings is migrated once.
 /// </summary>
-internal class WebsiteVisitorSettings
+internal partial class WebsiteVisitorSettings
 {
     private const string RegistryRoot = @"Software\Website Visitor\v3.0";
 
@@ -69,6 +69,7 @@ internal class WebsiteVisitorSettings
     public int AddressBarMode { get; set; } = 1;
 
     /// <summary>Automatically check for program updates at startup: never, daily or weekly.</summary>
+    [JsonConverter(typeof(JsonStringEnumConverter<UpdateCheckFrequency>))]
     public UpdateCheckFrequency UpdateCheckFrequency { get; set; } = UpdateCheckFrequency.Weekly;
 
     /// <summary>Show the progress bar tooltip.</summary>
@@ -165,6 +166,13 @@ internal class WebsiteVisitorSettings
             };
             settings.Save();
         }
+        else if (ReadOldSettings() is { } oldSettings)
+        {
+            // The versions before v3.0 kept their settings in another registry layout.
+            settings = oldSettings;
+            settings.Save();
+            LegacySettingsMigration.DeleteOldRegistryKey(OldRegistryKeyName);
+        }
         else
         {
             settings = new();
@@ -172,6 +180,7 @@ internal class WebsiteVisitorSettings
 
         // The settings file (or the settings created above) hold all settings from now on.
         AppSettings.RegistryRoot.DeleteSubKeyTree(string.Empty, false);
+        settings.Normalize();
         return settings;
     }
 }

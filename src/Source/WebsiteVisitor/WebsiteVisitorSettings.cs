@@ -6,43 +6,9 @@ using Ixsavik.Shared;
 
 namespace WebsiteVisitor
 {
-    public sealed class WebsiteVisitorSettings
+    internal sealed partial class WebsiteVisitorSettings
     {
         private const string OldRegistryKeyName = "WebsiteVisitor";
-
-        public int ViewMode { get; set; }
-        public int ProgressBarPosition { get; set; }
-        public int AddressBarMode { get; set; }
-        public bool HintProgressbar { get; set; }
-        public bool HintBrowserSelection { get; set; }
-        public bool TimerRefreshEnabled { get; set; }
-        public bool TimerCycleEnabled { get; set; }
-        public int TimerRefreshInterval { get; set; }
-        public int TimerCycleInterval { get; set; }
-        public List<string> SiteTitles { get; set; }
-        public List<string> SiteUrls { get; set; }
-        public WindowPosition MainWindow { get; set; }
-        public WindowPosition SetupWindow { get; set; }
-        [JsonConverter(typeof(JsonStringEnumConverter<UpdateCheckFrequency>))]
-        public UpdateCheckFrequency UpdateCheckFrequency { get; set; }
-        public DateTime? LastUpdateCheck { get; set; }
-
-        public static string SettingsFile => JsonSettingsFile.DefaultPath(OldRegistryKeyName);
-
-        public static string WebView2Folder =>
-            Path.Combine(AppDataFolder.Of(OldRegistryKeyName), "WebView2");
-
-        public static WebsiteVisitorSettings Load()
-        {
-            // One-time import of the settings written to the registry by the
-            // pre-settings-file versions.
-            var settings = LegacySettingsMigration.Load<WebsiteVisitorSettings>(SettingsFile,
-                ReadOldSettings, () => LegacySettingsMigration.DeleteOldRegistryKey(OldRegistryKeyName));
-            settings.Normalize();
-            return settings;
-        }
-
-        public void Save() => JsonSettingsFile.Save(SettingsFile, this);
 
         internal void Normalize()
         {
@@ -88,19 +54,6 @@ namespace WebsiteVisitor
                 MainWindow = LegacySettingsMigration.ReadWindowPosition(root, "MainWindow"),
                 SetupWindow = LegacySettingsMigration.ReadWindowPosition(root, "SetupWindow"),
             };
-        }
-
-        // The pre-settings-file versions kept the WebView2 data (logins and
-        // cookies of the visited sites) in %LocalAppData%\WebsiteVisitor.
-        // Move that folder over when upgrading.
-        public static void MoveOldWebView2Folder()
-        {
-            var oldFolder = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), OldRegistryKeyName);
-            if (Directory.Exists(Path.Combine(oldFolder, "EBWebView")))
-            {
-                LegacySettingsMigration.MoveOldFolder(oldFolder, WebView2Folder);
-            }
         }
 
         // Reads a multi-string value, or a comma text as an older version may

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace WebsiteVisitor;
+
+public partial class App : Application
+{
+}
