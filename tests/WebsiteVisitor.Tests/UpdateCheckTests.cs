@@ -68,15 +68,12 @@ public class UpdateCheckTests
                 while (_listener.IsListening)
                 {
                     HttpListenerContext context = await _listener.GetContextAsync();
-                    Requests++;
                     byte[] body = Encoding.UTF8.GetBytes(answer);
                     await context.Response.OutputStream.WriteAsync(body);
                     context.Response.Close();
                 }
             });
         }
-
-        public int Requests { get; private set; }
 
         public static int FreePort()
         {
