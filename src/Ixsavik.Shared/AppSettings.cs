@@ -45,11 +45,16 @@ public static class AppSettings
         foreach (string entry in Directory.EnumerateFileSystemEntries(from))
         {
             string target = Path.Combine(to, Path.GetFileName(entry));
-            if (Directory.Exists(entry) && !Path.Exists(target))
+            if (Path.Exists(target))
+            {
+                continue;
+            }
+
+            if (Directory.Exists(entry))
             {
                 Directory.Move(entry, target);
             }
-            else if (File.Exists(entry) && !Path.Exists(target))
+            else
             {
                 File.Move(entry, target);
             }

@@ -9,7 +9,7 @@ public static class LegacySettingsMigration
     /// <summary>HKEY_CURRENT_USER\Software\name, opened for reading; null when absent.</summary>
     public static RegistryKey? OpenOldRegistryKey(string name)
     {
-        return OperatingSystem.IsWindows() ? Registry.CurrentUser.OpenSubKey(OldRegistryKeyPath(name)) : null;
+        return OpenCurrentUserKey(OldRegistryKeyPath(name));
     }
 
     /// <summary>A number saved as a DWORD or as text; the default when the key or value is missing.</summary>
@@ -46,9 +46,21 @@ public static class LegacySettingsMigration
     /// <summary>Deletes HKEY_CURRENT_USER\Software\name once its settings are migrated.</summary>
     public static void DeleteOldRegistryKey(string name)
     {
+        DeleteCurrentUserKey(OldRegistryKeyPath(name), false);
+    }
+
+    // The only places that touch HKEY_CURRENT_USER: where there is no registry, a key is
+    // never found and a delete does nothing.
+    internal static RegistryKey? OpenCurrentUserKey(string path)
+    {
+        return OperatingSystem.IsWindows() ? Registry.CurrentUser.OpenSubKey(path) : null;
+    }
+
+    internal static void DeleteCurrentUserKey(string path, bool throwOnMissing)
+    {
         if (OperatingSystem.IsWindows())
         {
-            Registry.CurrentUser.DeleteSubKeyTree(OldRegistryKeyPath(name), false);
+            Registry.CurrentUser.DeleteSubKeyTree(path, throwOnMissing);
         }
     }
 

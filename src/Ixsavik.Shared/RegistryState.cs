@@ -9,9 +9,7 @@ public sealed class RegistryState(string? keyPath)
 {
     internal RegistryKey? Open(string subkey)
     {
-        return keyPath != null && OperatingSystem.IsWindows()
-            ? Registry.CurrentUser.OpenSubKey(SubkeyPath(keyPath, subkey))
-            : null;
+        return keyPath != null ? LegacySettingsMigration.OpenCurrentUserKey(SubkeyPath(keyPath, subkey)) : null;
     }
 
     public int GetInt(string name, int defaultValue)
@@ -52,9 +50,9 @@ public sealed class RegistryState(string? keyPath)
     /// <summary>Deletes the subkey with all it holds; an empty subkey deletes the key itself.</summary>
     public void DeleteSubKeyTree(string subkey, bool throwOnMissing)
     {
-        if (keyPath != null && OperatingSystem.IsWindows())
+        if (keyPath != null)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(SubkeyPath(keyPath, subkey), throwOnMissing);
+            LegacySettingsMigration.DeleteCurrentUserKey(SubkeyPath(keyPath, subkey), throwOnMissing);
         }
     }
 
