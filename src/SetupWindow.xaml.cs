@@ -108,7 +108,7 @@ public partial class SetupWindow : Window
     private async void CheckNowButton_Click(object sender, RoutedEventArgs e)
     {
         CheckNowButton.IsEnabled = false;
-        await UpdateCheck.CheckNowAsync(this, "Website Visitor", "2026-10-20",
+        await UpdateCheck.CheckNowAsync(this, "Website Visitor", MainWindow.CurrentVersion,
             SaveLastUpdateCheck);
         CheckNowButton.IsEnabled = true;
     }
