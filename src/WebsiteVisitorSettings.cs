@@ -160,9 +160,9 @@ internal partial class WebsiteVisitorSettings
                     "http://www.author-old-site.example/software/list.php?no=365",
                     "http://www.author-old-site.example/software/list.php"
                 },
-                SetupWindow = AppSettings.RegistryRoot.GetOpenSubkey("Setup window") is { } installedSetup ? WindowPosition.FromRegistry(installedSetup) : null,
+                SetupWindow = AppSettings.RegistryRoot.GetOpenSubkey("Setup window") is { } setupWindowKey ? WindowPosition.FromRegistry(setupWindowKey) : null,
                 LastUpdateCheck = AppSettings.RegistryRoot.GetDateTime("Last update check"),
-                MainWindow = AppSettings.RegistryRoot.GetOpenSubkey("Main window") is { } installedMain ? WindowPosition.FromRegistry(installedMain) : null
+                MainWindow = AppSettings.RegistryRoot.GetOpenSubkey("Main window") is { } mainWindowKey ? WindowPosition.FromRegistry(mainWindowKey) : null
             };
             settings.Save();
         }
