@@ -6,7 +6,7 @@ using Ixsavik.Shared;
 namespace WebsiteVisitor;
 
 /// <summary>
-/// All user settings of the site review feature, saved as one JSON file next to this
+/// All user settings of Website Visitor, saved as one JSON file next to this
 /// executable - as the settings of all other programs, so moving the program to another
 /// folder keeps its settings together with it.
 ///
