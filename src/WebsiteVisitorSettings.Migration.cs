@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json.Serialization;
 using Ixsavik.Shared;
 
 namespace WebsiteVisitor
